@@ -1,0 +1,9 @@
+namespace Elnerex.Wildcat.RestClient
+{
+    interface IRestRequestLogRecord : ILogRecord
+    {
+        IRestRequestLogRecord AppendRequestData();
+
+        IRestRequestLogRecord AppendErrorInfo();
+    }
+}

@@ -1,0 +1,12 @@
+namespace Elnerex.Wildcat.RestClient.Sellario
+{
+    /// <summary>
+    /// Undefined comes first, so an unset value defaults to it.
+    /// </summary>
+    public enum UserRole
+    {
+        Undefined,
+        Basic,
+        Pro
+    }
+}
