@@ -5,14 +5,7 @@ using System.Text.RegularExpressions;
 
 namespace Elnerex.Wildcat.RestClient
 {
-    internal interface ILogWriter
-    {
-        void LogInfo(string logText);
-        void LogDebugData(string logText);
-        void LogError(string logText);
-    }
-
-    internal class LogWriter : ILogWriter
+    internal partial class LogWriter : ILogWriter
     {
         /// <summary>
         /// The folder ends with a separator because file names are joined to it by plain

@@ -4,7 +4,7 @@ namespace Elnerex.Wildcat.RestClient
     using Elnerex.IO.Log.Client;
     using Newtonsoft.Json.Linq;
 
-    internal class LogWriter : ILogWriter
+    internal partial class LogWriter : ILogWriter
     {
         /// <summary>
         /// Files every internal error under one fixed entry text, with the caller's text as the
@@ -20,24 +20,9 @@ namespace Elnerex.Wildcat.RestClient
             Log(LogLevel.Error, entry, description);
         }
 
-        public void LogError(string entry)
-        {
-            Log(LogLevel.Error, entry);
-        }
-
         public void LogInfo(string entry, string description)
         {
             Log(LogLevel.Informational, entry, description);
-        }
-
-        public void LogInfo(string entry)
-        {
-            Log(LogLevel.Informational, entry);
-        }
-
-        public void LogDebugData(string entry)
-        {
-            Log(LogLevel.Debug, entry);
         }
 
         /// <summary>

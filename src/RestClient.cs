@@ -302,7 +302,7 @@ namespace Elnerex.Wildcat.RestClient
 
                 if (!string.IsNullOrEmpty(productComment))
                 {
-                    HttpClient.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue(productComment));
+                    HttpClient.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue("(" + productComment + ")"));
                 }
             }
             if (HttpClient.DefaultRequestHeaders.AcceptLanguage.Count == 0)

@@ -62,7 +62,7 @@ namespace Elnerex.Wildcat.RestClient.Wildcat
 					"password", ConvertSpecialCharacters(_password)
 				}
 			};
-			return HttpContentUtilities.CreateJsonContent(authenticateData);
+			return HttpContentUtilities.CreateJsonContent(authenticateData, false);
 		}
 
 		/// <summary>Converts the JSON results into the result type.</summary>

@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Elnerex.Wildcat.RestClient.Extensions;
 using Elnerex.Wildcat.RestClient.Framework;
-using Elnerex.Wildcat.RestClient.IO;
 
 namespace Elnerex.Wildcat.RestClient.Wildcat
 {

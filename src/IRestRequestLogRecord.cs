@@ -1,9 +1,0 @@
-namespace Elnerex.Wildcat.RestClient
-{
-    interface IRestRequestLogRecord : ILogRecord
-    {
-        IRestRequestLogRecord AppendRequestData();
-
-        IRestRequestLogRecord AppendErrorInfo();
-    }
-}
