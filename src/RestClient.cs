@@ -33,7 +33,7 @@ namespace Elnerex.Wildcat.RestClient
         }
 
         public bool ThrottleRequests { get; set; }
-        public int ThrottlingDelay { get; set; }
+        public int ThrottlingDelay { get { return QueueManager.ThrottlingDelay; } set { QueueManager.ThrottlingDelay = value; } }
 
         protected RequestQueueManager QueueManager { get; private set; }
 

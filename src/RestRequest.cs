@@ -448,10 +448,9 @@ namespace Elnerex.Wildcat.RestClient
 
         private RestRequestError ProcessFailedHttpRequest(Exception exception)
         {
-            // Uses the innermost cause when the exception wraps one, e.g. the socket error under
-            // an HttpRequestException.
-            var ex = exception.InnerException;
-            var error = new RestRequestError(ex ?? exception);
+            // Keeps the HttpRequestException itself, so readers find its cause (e.g. the
+            // WebException) as the error's InnerException.
+            var error = new RestRequestError(exception);
 
             IsSuccessful = false;
             RestError = error;

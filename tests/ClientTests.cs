@@ -34,7 +34,7 @@ namespace Elnerex.Wildcat.RestClient.Tests
         [Fact]
         public void DirectDisconnectEndsTheSessionOnTheServer()
         {
-            var reply = Env.Connect();
+            var reply = Assert.IsType<WildcatConnectResponseData>(Ui.Execute(() => Ui.Client.Connect(Env.Ann, Env.AnnPassword, Env.Settings())));
             Assert.Equal("Ann Archer", reply.User.DisplayName);
             Assert.Null(Ui.Execute(() => Ui.Client.Disconnect()));
 

@@ -259,14 +259,16 @@ namespace Elnerex.Wildcat.RestClient.Tests
             };
         }
 
-        /// <summary>Signs in directly and returns the connect reply.</summary>
+        /// <summary>Signs in with a queued connect and returns the connect reply.</summary>
         public static WildcatConnectResponseData Connect(string user = Ann, string password = AnnPassword, string url = null)
         {
-            var reply = Ui.Execute(() => Ui.Client.Connect(user, password, Settings(url)));
-            return Assert.IsType<WildcatConnectResponseData>(reply);
+            var recorder = new Recorder();
+            Assert.True(Ui.Run(() => Ui.Client.QueueConnectRequest(user, password, Settings(url), recorder)));
+            Assert.Equal("completed", recorder.Wait());
+            return Assert.IsType<WildcatConnectResponseData>(recorder.Result);
         }
 
-        /// <summary>Signs in directly and returns the folder at the top of Ann's account.</summary>
+        /// <summary>Signs in and returns the folder at the top of Ann's account.</summary>
         public static WildcatFolder TopFolder()
         {
             Connect();

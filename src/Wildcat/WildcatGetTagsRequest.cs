@@ -32,8 +32,8 @@ namespace Elnerex.Wildcat.RestClient.Wildcat
 
         internal override object ConvertResults(JArray jArray)
         {
-            // Each array element is cast to string, so the array holds plain tag values.
-            return jArray.JObjectsToList(t => (string) t);
+            // The array holds plain tag values, each read as a string.
+            return jArray.JTokensToList<string>();
         }
     }
 }
