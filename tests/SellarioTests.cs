@@ -127,6 +127,15 @@ namespace Elnerex.Wildcat.RestClient.Tests
             var token = Env.Direct<RestRequestError>(new GetCurrentUserRequest());
             Assert.Equal(HttpStatusCode.Unauthorized, token.HttpStatusCode);
             Assert.Equal(401, token.RestErrorCode);
+
+            using (var listener = new Listener(head => "HTTP/1.1 500 Internal Server Error\r\n{\"error\":{\"code\":7,\"message\":\"no header\"}}"))
+            {
+                Env.Connect(url: listener.Url);
+                var missing = Env.Direct<RestRequestError>(new GetProjectsRequest());
+                Assert.Equal(HttpStatusCode.InternalServerError, missing.HttpStatusCode);
+                Assert.Equal(-1, missing.RestErrorCode);
+                Assert.Equal("Failed to parse sellario error code", missing.ErrorMessage);
+            }
         }
     }
 }
