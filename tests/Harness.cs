@@ -28,29 +28,17 @@ namespace Elnerex.Wildcat.RestClient.Tests
         {
             SynchronizationContext context = null;
             var ready = new ManualResetEventSlim();
-            Exception failure = null;
             var thread = new Thread(() =>
             {
-                try
-                {
-                    WildcatClient.GetRestClient();
-                    UiThreadId = Thread.CurrentThread.ManagedThreadId;
-                    context = SynchronizationContext.Current;
-                }
-                catch (Exception exception)
-                {
-                    failure = exception;
-                }
+                WildcatClient.GetRestClient();
+                UiThreadId = Thread.CurrentThread.ManagedThreadId;
+                context = SynchronizationContext.Current;
                 ready.Set();
                 Application.Run();
             }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             ready.Wait();
-            if (failure != null)
-            {
-                throw failure;
-            }
             return context;
         }
 
