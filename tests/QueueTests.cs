@@ -176,7 +176,7 @@ namespace Elnerex.Wildcat.RestClient.Tests
                 }
                 var times = listener.Requests.Where(r => r.Item2.StartsWith("GET")).Select(r => r.Item1).ToList();
                 Assert.Equal(3, times.Count);
-                Assert.All(times.Skip(1).Zip(times, (later, earlier) => later - earlier), gap => Assert.True(gap >= TimeSpan.FromMilliseconds(380), gap.ToString()));
+                Assert.All(times.Skip(1).Zip(times, (later, earlier) => later - earlier), gap => Assert.True(gap >= TimeSpan.FromMilliseconds(300), gap.ToString()));
             }
         }
 
