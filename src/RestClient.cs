@@ -136,7 +136,10 @@ namespace Elnerex.Wildcat.RestClient
         public Task<object> ExecuteRequest(RestRequest request)
         {
             request.ExecutedDirectly = true;
-            return request.Execute(HttpClient);
+            request.SessionId = SessionId;
+            var task = request.Execute(HttpClient);
+            task.ContinueWith(_ => RestSyncronizationContext.Post(__ => OnRequestProsessingEnded(request)), TaskContinuationOptions.ExecuteSynchronously);
+            return task;
         }
 
         /// <summary>
@@ -202,8 +205,8 @@ namespace Elnerex.Wildcat.RestClient
         }
 
         /// <summary>
-        /// Runs on the UI context after a queued request finishes, and routes the outcome to
-        /// exactly one callback.
+        /// Runs on the UI context after a queued or direct request finishes, and routes the outcome
+        /// to exactly one callback.
         /// </summary>
         internal virtual void OnRequestProsessingEnded(RestRequest request)
         {

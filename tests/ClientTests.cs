@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using Elnerex.Wildcat.RestClient.Wildcat;
 using Xunit;
 
@@ -32,15 +33,23 @@ namespace Elnerex.Wildcat.RestClient.Tests
         }
 
         [Fact]
-        public void DirectDisconnectEndsTheSessionOnTheServer()
+        public void DirectConnectAndDisconnectSignInAndOut()
         {
             var reply = Assert.IsType<WildcatConnectResponseData>(Ui.Execute(() => Ui.Client.Connect(Env.Ann, Env.AnnPassword, Env.Settings())));
             Assert.Equal("Ann Archer", reply.User.DisplayName);
-            Assert.Null(Ui.Execute(() => Ui.Client.Disconnect()));
+            Assert.True(Ui.Run(() => Ui.Client.Connected));
+            Assert.Equal("completed", Env.Queue(r => new WildcatGetFolderListRequest(null, false, r)).Wait());
 
-            var error = Env.Direct<RestRequestError>(new WildcatGetFolderListRequest(null));
-            Assert.Equal(HttpStatusCode.Unauthorized, error.HttpStatusCode);
-            Assert.Equal(4000, error.RestErrorCode);
+            Assert.Null(Ui.Execute(() => Ui.Client.Disconnect()));
+            Assert.False(Ui.Run(() => Ui.Client.Connected));
+            using (var plain = new HttpClient())
+            {
+                var old = new HttpRequestMessage(HttpMethod.Get, Env.Server.Url + "api/items?parentId=");
+                old.Headers.Add("Cookie", "mjSessionId=" + reply.MjSessionId);
+                var answer = plain.SendAsync(old).Result;
+                Assert.Equal(HttpStatusCode.Unauthorized, answer.StatusCode);
+                Assert.Equal("4000", answer.Content.ReadAsStringAsync().Result);
+            }
         }
 
         [Fact]

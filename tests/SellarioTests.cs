@@ -123,10 +123,13 @@ namespace Elnerex.Wildcat.RestClient.Tests
             Assert.Equal(422, unnamed.RestErrorCode);
             Assert.Equal("Task name is required", unnamed.ErrorMessage);
 
-            Ui.Execute(() => Ui.Client.Disconnect());
-            var token = Env.Direct<RestRequestError>(new GetCurrentUserRequest());
-            Assert.Equal(HttpStatusCode.Unauthorized, token.HttpStatusCode);
-            Assert.Equal(401, token.RestErrorCode);
+            using (var server = new StandIn(Env.WriteSettings(s => s.Replace("\"id\": 3, \"email\": \"cid@", "\"id\": 3, \"email\": \"gone@"))))
+            {
+                Env.Connect("cid@example.com", "cid-secret", server.Url);
+                var token = Env.Direct<RestRequestError>(new GetCurrentUserRequest());
+                Assert.Equal(HttpStatusCode.Unauthorized, token.HttpStatusCode);
+                Assert.Equal(401, token.RestErrorCode);
+            }
 
             using (var listener = new Listener(head => "HTTP/1.1 500 Internal Server Error\r\n{\"error\":{\"code\":7,\"message\":\"no header\"}}"))
             {
