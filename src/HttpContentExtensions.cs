@@ -51,8 +51,7 @@ namespace Elnerex.Wildcat.RestClient
 		}
 
         /// <summary>
-        /// Only the first line of the body is parsed, so a JSON body spread over several lines
-        /// fails to parse or is cut short.
+        /// The whole body is parsed, so a JSON body may be spread over several lines.
         /// </summary>
         private static Task<T> ReadAsync<T>(HttpContent content, Func<string, T> Parse)
         {
@@ -62,7 +61,7 @@ namespace Elnerex.Wildcat.RestClient
                 var stream = x.Result;
                 using (var reader = new StreamReader(stream))
                 {
-                    return Parse(reader.ReadLine());
+                    return Parse(reader.ReadToEnd());
                 }
             });
         }

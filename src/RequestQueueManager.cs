@@ -91,6 +91,7 @@ namespace Elnerex.Wildcat.RestClient
             }
             var requestsSent = 0;
             var requestsToBeRemoved = new List<RestRequest>();
+            RestRequest requestBeingSent = null;
             try
             {
                 // Removals are collected and applied after the loop, because changing the
@@ -126,14 +127,24 @@ namespace Elnerex.Wildcat.RestClient
                         // The request is added to the sent queue before sending, so a completion
                         // that runs at once can still find and remove it.
                         _sentRequests.AddItem(restRequest);
+                        requestBeingSent = restRequest;
                         _SendRequestDelegate(restRequest);
+                        requestBeingSent = null;
                         requestsToBeRemoved.Add(restRequest);
                         requestsSent++;
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                // A send that threw has no completion to end it, so it leaves both queues and
+                // fails here.
+                if (requestBeingSent != null)
+                {
+                    _sentRequests.Remove(requestBeingSent);
+                    requestsToBeRemoved.Add(requestBeingSent);
+                    requestBeingSent.Callbacks.OnRequestFailed(new RestRequestError(exception));
+                }
             }
             // This runs even if the loop threw partway, so requests already sent do not stay
             // pending and get sent twice.

@@ -22,15 +22,13 @@ namespace Elnerex.Wildcat.RestClient
             _exception = exception;
         }
 
-        /// <summary>
-        /// The copy leaves out ErrorType, so a copied error always has a null ErrorType.
-        /// </summary>
         public RestRequestError(IRestRequestError error)
         {
             _httpStatusCode = error.HttpStatusCode;
             _exception = error.Exception;
             _restErrorCode = error.RestErrorCode;
             _errorMessage = error.ErrorMessage;
+            _errorType = error.ErrorType;
         }
 
         public RestRequestError(HttpStatusCode? statusCode, Exception exception)

@@ -100,6 +100,12 @@ namespace Elnerex.Wildcat.RestClient.Tests
             var error = Env.Direct<RestRequestError>(new WildcatGetFolderRequest("no-such-folder", false));
             Assert.Equal(HttpStatusCode.NotFound, error.HttpStatusCode);
             Assert.Equal(-1, error.RestErrorCode);
+
+            using (var listener = new Listener(head => "[\n  \"red\",\n  \"blue\"\n]"))
+            {
+                Env.Connect(url: listener.Url);
+                Assert.Equal(new[] { "red", "blue" }, Env.Direct<List<string>>(new WildcatGetTagsRequest("f1")));
+            }
         }
     }
 }

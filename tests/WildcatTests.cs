@@ -162,10 +162,10 @@ namespace Elnerex.Wildcat.RestClient.Tests
         public void TagsAreSetReadAndRemoved()
         {
             var file = Upload(Env.NewFolder("tags"), "t.txt", "t");
-            Assert.Null(Ui.Execute(() => Ui.Client.ExecuteRequest(new WildcatSetTagsRequest(file.Id, new List<string> { "red", "green", "blue" }))));
-            Assert.Equal(new[] { "red", "green", "blue" }, Env.Direct<List<string>>(new WildcatGetTagsRequest(file.Id)));
+            Assert.Null(Ui.Execute(() => Ui.Client.ExecuteRequest(new WildcatSetTagsRequest(file.Id, new List<string> { "red", "12\" green", "blue" }))));
+            Assert.Equal(new[] { "red", "12\" green", "blue" }, Env.Direct<List<string>>(new WildcatGetTagsRequest(file.Id)));
 
-            Ui.Execute(() => Ui.Client.ExecuteRequest(new WildcatRemoveTagsRequest(file.Id, new List<string> { "green" })));
+            Ui.Execute(() => Ui.Client.ExecuteRequest(new WildcatRemoveTagsRequest(file.Id, new List<string> { "12\" green" })));
             Assert.Equal(new[] { "red", "blue" }, Env.Direct<WildcatFile>(new WildcatGetFileRequest(file.Id)).Tags);
             Ui.Execute(() => Ui.Client.ExecuteRequest(new WildcatRemoveAllTagsRequest(file.Id)));
             Assert.Empty(Env.Direct<List<string>>(new WildcatGetTagsRequest(file.Id)));

@@ -449,6 +449,7 @@ namespace Elnerex.Wildcat.RestClient.Wildcat
                 {
 					WildcatClientNotifications.OnFailedToReauthenticate();
                 }
+                Reconnecting = false;
 				// On failure the waiting list is not flushed; its requests stay parked until the
 				// next connect clears or sends them.
 				Terminate();

@@ -68,6 +68,7 @@ namespace Elnerex.Wildcat.RestClient.Wildcat
 		/// <summary>
 		/// Gets or sets the current sync version of the file content. This value increments each time a new version of the file content is uploaded through add or update content.
 		/// </summary>
+		[DataMember]
 		public int SyncVersion { get; set; }
 
 		/// <summary>

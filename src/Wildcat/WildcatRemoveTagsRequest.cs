@@ -36,7 +36,7 @@ namespace Elnerex.Wildcat.RestClient.Wildcat
 
         protected override HttpContent CreateContent()
         {
-            return HttpContentUtilities.CreateJsonContent(_tags, false);
+            return HttpContentUtilities.CreateJsonContent(_tags, true);
         }
     }
 }
