@@ -11,9 +11,6 @@ namespace Elnerex.Wildcat.RestClient
 
     public abstract class RestRequest
     {
-        private static EventHandler<RestRequestEventArgs> _onBeforeRestRequestSent;
-        private static EventHandler<RestRequestEventArgs> _onAfterRestRequestSent;
-
         private bool _isRequestCancelled;
 
         protected RestRequest(RestRequestCallbacks callbacks)
@@ -35,63 +32,9 @@ namespace Elnerex.Wildcat.RestClient
             get { return true; }
         }
 
-        public static event EventHandler<RestRequestEventArgs> OnBeforeRestRequestSent
-        {
-            add
-            {
-                // Lock-free add: retry Combine until no other thread has swapped the list between
-                // the read and CompareExchange.
-                EventHandler<RestRequestEventArgs> initialValue = _onBeforeRestRequestSent, initialValueTemp;
-                do
-                {
-                    initialValueTemp = initialValue;
-                    EventHandler<RestRequestEventArgs> newValue = (EventHandler<RestRequestEventArgs>)Delegate.Combine(initialValueTemp, value);
-                    initialValue = System.Threading.Interlocked.CompareExchange(ref _onBeforeRestRequestSent, newValue, initialValueTemp);
-                }
-                while (initialValue != initialValueTemp);
-            }
+        public static event EventHandler<RestRequestEventArgs> OnBeforeRestRequestSent;
 
-            remove
-            {
-                // Same compare-and-swap loop as add, using Delegate.Remove so concurrent
-                // subscribers are not lost.
-                EventHandler<RestRequestEventArgs> initialValue = _onBeforeRestRequestSent, initialValueTemp;
-                do
-                {
-                    initialValueTemp = initialValue;
-                    EventHandler<RestRequestEventArgs> newValue = (EventHandler<RestRequestEventArgs>)Delegate.Remove(initialValueTemp, value);
-                    initialValue = System.Threading.Interlocked.CompareExchange(ref _onBeforeRestRequestSent, newValue, initialValueTemp);
-                }
-                while (initialValue != initialValueTemp);
-            }
-        }
-
-        public static event EventHandler<RestRequestEventArgs> OnAfterRestRequestSent
-        {
-            add
-            {
-                EventHandler<RestRequestEventArgs> initialValue = _onAfterRestRequestSent, initialValueTemp;
-                do
-                {
-                    initialValueTemp = initialValue;
-                    EventHandler<RestRequestEventArgs> newValue = (EventHandler<RestRequestEventArgs>)Delegate.Combine(initialValueTemp, value);
-                    initialValue = System.Threading.Interlocked.CompareExchange(ref _onAfterRestRequestSent, newValue, initialValueTemp);
-                }
-                while (initialValue != initialValueTemp);
-            }
-
-            remove
-            {
-                EventHandler<RestRequestEventArgs> initialValue = _onAfterRestRequestSent, initialValueTemp;
-                do
-                {
-                    initialValueTemp = initialValue;
-                    EventHandler<RestRequestEventArgs> newValue = (EventHandler<RestRequestEventArgs>)Delegate.Remove(initialValueTemp, value);
-                    initialValue = System.Threading.Interlocked.CompareExchange(ref _onAfterRestRequestSent, newValue, initialValueTemp);
-                }
-                while (initialValue != initialValueTemp);
-            }
-        }
+        public static event EventHandler<RestRequestEventArgs> OnAfterRestRequestSent;
 
         internal static Func<RestRequest, string, IRestRequestLogRecord> CreateLogRecord { get; set; }
 
@@ -114,8 +57,8 @@ namespace Elnerex.Wildcat.RestClient
         /// </summary>
         internal static void ClearEvents()
         {
-            _onBeforeRestRequestSent = null;
-            _onAfterRestRequestSent = null;
+            OnBeforeRestRequestSent = null;
+            OnAfterRestRequestSent = null;
         }
 
         /// <summary>
@@ -205,17 +148,17 @@ namespace Elnerex.Wildcat.RestClient
             }
             // Static handlers receive the request as both sender and event args, so RestRequest
             // must convert to RestRequestEventArgs.
-            if (_onBeforeRestRequestSent != null)
+            if (OnBeforeRestRequestSent != null)
             {
-                _onBeforeRestRequestSent(this, this);
+                OnBeforeRestRequestSent(this, this);
             }
         }
 
         private void OnAfterRequestSent()
         {
-            if (_onAfterRestRequestSent != null)
+            if (OnAfterRestRequestSent != null)
             {
-                _onAfterRestRequestSent(this, this);
+                OnAfterRestRequestSent(this, this);
             }
         }
 
