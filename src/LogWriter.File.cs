@@ -94,9 +94,9 @@ namespace Elnerex.Wildcat.RestClient
         {
             // The sender hash is the same for every line in one AppDomain, so it tells AppDomains
             // apart.
-            var threadLevelHash = RequestSender.GetRequestSender().GetHashCode();
+            var requestSenderHash = RequestSender.GetRequestSender().GetHashCode();
             var processId = GetProcessId();
-            return "Process: " + processId + " AppDomain: " + AppDomain.CurrentDomain.Id + " RequestSenderHash: " + threadLevelHash +
+            return "Process: " + processId + " AppDomain: " + AppDomain.CurrentDomain.Id + " RequestSenderHash: " + requestSenderHash +
                                 " ThreadHash: " + System.Threading.Thread.CurrentThread.ManagedThreadId + " | " + DateTime.Now + ": " + logText;
         }
 

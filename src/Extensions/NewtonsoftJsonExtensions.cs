@@ -55,14 +55,14 @@ namespace Elnerex.Wildcat.RestClient.Extensions
             if(jValue == null || jValue.Value == null || jValue.Type != JTokenType.Integer)
                 throw new InvalidDataException("Invalid timestamp value");
 
-            var seconds = (long)jToken;
+            var milliseconds = (long)jToken;
             // Values at or above this limit return DateTime.MaxValue instead of overflowing in
             // AddSeconds.
-            if (seconds >= 253370764800000)
+            if (milliseconds >= 253370764800000)
                 return DateTime.MaxValue;
             
             var time = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            return time.AddSeconds(seconds / 1000.0);
+            return time.AddSeconds(milliseconds / 1000.0);
         }
     }
 }

@@ -239,19 +239,17 @@ namespace Elnerex.Wildcat.RestClient.Wildcat
 				}
 				else
 				{
-					// The names are crossed: httpStatusCode holds the server's error code and
-					// wildcatStatusCode holds the HTTP status.
-					var httpStatusCode = restError.RestErrorCode;
-					var wildcatStatusCode = restError.HttpStatusCode;
+					var wildcatStatusCode = restError.RestErrorCode;
+					var httpStatusCode = restError.HttpStatusCode;
 
 					if (isInvalidSessionIdFailure)
 					{
                         // Do not resend if we just sent a connect or disconnect request that failed with an invalid session id
 					    resend = !(request is WildcatConnectRequest || request is WildcatDisconnectRequest);
 					}
-                    else if (httpStatusCode == -1               // Nothing was returned from the server, probably due to network trouble
-                        && (wildcatStatusCode != HttpStatusCode.Forbidden   // Bad certificate
-                        && wildcatStatusCode != HttpStatusCode.NotFound))   // Bad URI from request, so avoid retry since it would keep failing for same reason.
+                    else if (wildcatStatusCode == -1               // Nothing was returned from the server, probably due to network trouble
+                        && (httpStatusCode != HttpStatusCode.Forbidden   // Bad certificate
+                        && httpStatusCode != HttpStatusCode.NotFound))   // Bad URI from request, so avoid retry since it would keep failing for same reason.
 					{
                         resend = true;
 					}
@@ -356,7 +354,7 @@ namespace Elnerex.Wildcat.RestClient.Wildcat
 			var disconnectRequest = request as WildcatDisconnectRequest;
 			if (disconnectRequest != null)
 			{
-				OnRequestProcessingEnded(disconnectRequest);
+				OnDisconnectRequestProcessingEnded(disconnectRequest);
 				return;
 			}
 			var connectRequest = request as WildcatConnectRequest;
@@ -407,7 +405,7 @@ namespace Elnerex.Wildcat.RestClient.Wildcat
 
 		/// <summary>Called when a disconnect request has ended processing and no new activity will occur.</summary>
 		/// <param name="request">The request that has ended processing</param>
-		private void OnRequestProcessingEnded(WildcatDisconnectRequest request)
+		private void OnDisconnectRequestProcessingEnded(WildcatDisconnectRequest request)
 		{
 			// After a disconnect, all pending and parked requests are dropped along with the
 			// session.
