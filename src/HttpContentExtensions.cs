@@ -55,11 +55,9 @@ namespace Elnerex.Wildcat.RestClient
         /// </summary>
         private static Task<T> ReadAsync<T>(HttpContent content, Func<string, T> Parse)
         {
-            var t = content.ReadAsStreamAsync();
-            return t.ContinueWith(x =>
+            return content.ReadAsStreamAsync().ContinueWith(x =>
             {
-                var stream = x.Result;
-                using (var reader = new StreamReader(stream))
+                using (var reader = new StreamReader(x.Result))
                 {
                     return Parse(reader.ReadToEnd());
                 }

@@ -60,7 +60,6 @@ namespace Elnerex.Wildcat.RestClient
                         Directory.CreateDirectory(_logPath);
                     }
                     var logFile = new FileInfo(logFilePath);
-                    FileStream fileStream;
                     // Past about 50 MB, the file is renamed with a GUID before the name, and
                     // writing starts in a fresh file.
                     if (logFile.Exists && logFile.Length > MaxFileSize)
@@ -68,8 +67,7 @@ namespace Elnerex.Wildcat.RestClient
                         // Replace removes every occurrence of the extension text in the path, not
                         // just the final one.
                         var newName = logFile.FullName.Replace(logFile.Extension, "") + Guid.NewGuid() + logFile.Extension;
-                        fileStream = logFile.Open(FileMode.OpenOrCreate, FileAccess.Write);
-                        fileStream.Close();
+                        logFile.Open(FileMode.OpenOrCreate, FileAccess.Write).Close();
                         logFile.MoveTo(newName);
                     }
                     using (var writer = new StreamWriter(logFilePath, File.Exists(logFilePath)))

@@ -65,8 +65,7 @@ namespace Elnerex.Wildcat.RestClient
                 {
                     // Each queue gets what is left of the shared budget, so earlier-registered
                     // queues are served first.
-                    sentRequestsCount = queueManager.SendNextBatch(requestsToSend - requestsSent);
-                    requestsSent = requestsSent + sentRequestsCount;
+                    requestsSent += queueManager.SendNextBatch(requestsToSend - requestsSent);
                     if (requestsSent >= requestsToSend)
                     {
                         break; //No need to check others if requests to send collection was filled.

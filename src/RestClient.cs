@@ -215,7 +215,7 @@ namespace Elnerex.Wildcat.RestClient
                 //If the request doesn't exist anymore or it belongs to a previous session, just do nothing.
                 return; 
             }
-            if (!request.ExecutedDirectly && (HttpClient != null) && HttpClient != null)
+            if (!request.ExecutedDirectly && HttpClient != null)
             {
                 QueueManager.RemoveRequest(request);
             }

@@ -379,10 +379,10 @@ namespace Elnerex.Wildcat.RestClient
                     // the body being readable.
                     if (t.IsFaulted)
                     {
-                        return (object) new RestRequestError(t.Exception.InnerException);
+                        return new RestRequestError(t.Exception.InnerException);
                     }
 
-                    return (object) t.Result;
+                    return t.Result;
                 });
             }
 

@@ -12,8 +12,7 @@ namespace Elnerex.Wildcat.RestClient
     {
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
-            var responseTask = base.SendAsync(request, cancellationToken);
-            return responseTask;
+            return base.SendAsync(request, cancellationToken);
         }
     }
 }

@@ -300,8 +300,8 @@ namespace Elnerex.Wildcat.RestClient.Wildcat
 		    {
                 if (isInvalidSessionIdFailure)
                 {
-                    var logRecord = new RestRequestLogRecord(request, "Invalid session Id detected for request");
-                    logRecord.AppendRequestData().Append("Adding request to the queue of requests waiting for a new session id", true).LogInfo();
+                    new RestRequestLogRecord(request, "Invalid session Id detected for request")
+                        .AppendRequestData().Append("Adding request to the queue of requests waiting for a new session id", true).LogInfo();
                     // A request already waiting is not counted or added twice; retrying then stays
                     // false for this failure.
                     if (!_requestsWaitingForNewSessionId.Contains(request))

@@ -55,8 +55,7 @@ namespace Elnerex.Wildcat.RestClient.Wildcat
 				items = new List<string> { _recordId },
 				updatedNames = new List<string> { _newRecordName }
 			};
-			var content = HttpContentUtilities.CreateJsonContent(requestObject);
-			return content;
+			return HttpContentUtilities.CreateJsonContent(requestObject);
 		}
 
 		/// <summary>Convert the request result JSON data into a result object.</summary>
